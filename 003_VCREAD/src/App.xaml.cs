@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using System.Windows;
+using MiteVelRecovery.Utilities;
+using MiteVelRecoveryToolkit.Metrics;
+using System.Diagnostics;
+using MiteVelRecoveryToolkit.Services;
+using VCF = MiteVelRecovery.Utilities.VCCommonFunc;
+
+
+namespace VCREAD
+{
+    public partial class App : Application
+    {
+        static Uri _startupContentUri = null;
+        private static string _regionFolderCRM = String.Empty;
+        public static VCF _VCComm = null;
+        public static Uri StartupContentUri
+        {
+            get
+            {
+                // Built once from _VCComm.LanguagePath, so _VCComm must be set first, and later
+                // path changes are not picked up.
+                if (_startupContentUri == null)
+                {
+                    _startupContentUri =
+                        new Uri(_VCComm.LanguagePath +
+                        "\\startup_content.xml",
+                        UriKind.Absolute);
+                }
+
+                return _startupContentUri;
+            }
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            // The reinstall runs synchronously on the UI thread before OnStartup returns.
+            ReinstallApp app = new ReinstallApp();
+            app.Run();
+        }
+
+        private void GetCommandLine()
+        {
+            String[] arguments = Environment.GetCommandLineArgs();
+
+            // Without a region argument, the process exits with code 0.
+            if (arguments.Length < 2)
+            {
+                Environment.Exit(0);
+                return;
+            }
+            _regionFolderCRM = arguments[1];
+        }
+
+        public App()
+        {
+            Process[] tempProcess = Process.GetProcessesByName("VCREAD");
+            // The count includes this process, so more than one means another instance is already
+            // running.
+            if (tempProcess.Length > 1)
+            {
+                Environment.Exit(0);
+            }
+            GetCommandLine();
+            string tmppath = VCPathManager.LangRegionFolderPath;
+            System.Text.StringBuilder pathbuff = new System.Text.StringBuilder();
+            pathbuff.Append(tmppath); 
+            // The two parts are concatenated with no separator added, so the base path must end
+            // with one.
+            pathbuff.Append(_regionFolderCRM);
+            _VCComm = new VCF(pathbuff.ToString(), false);
+        }
+    }
+}
