@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
-using VAIORecoveryMedia;
+using PELVOVANRecoveryMedia;
 using MiteVelRecovery.Utilities;
 using MiteVelRecoveryToolkit.KnownPath;
 
@@ -268,9 +268,8 @@ namespace CheckMediaRequirement
             // branch.
             if (!usbIsSupported)
             {
-                // _discState is a struct field whose VCIInitState is never assigned here, so
-                // VCIValidInitState reads its default value.
                 _discState.VCIInitialized = true;
+                _discState.VCIInitState = state;
                 if (VCIValidInitState)
                 {
                     foreach (MediaDVDInfo media in mediaInfo)
@@ -346,7 +345,7 @@ namespace CheckMediaRequirement
                             // makes the overall result false.
                             bool isEnoughDVDSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                     createRecoveryDiscs.IsEnoughHDDSpaceForMediaType
-                                                        (mediaId.ID, ref recSize);
+                                                        (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
                                                              !isEnoughDVDSpace;
                             break;
@@ -355,7 +354,7 @@ namespace CheckMediaRequirement
                             bool isEnoughDVDDlSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                       createRecoveryDiscs.
                                                           IsEnoughHDDSpaceForMediaType
-                                                          (mediaId.ID, ref recSize);
+                                                          (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
                                                              !isEnoughDVDDlSpace;
                             break;
@@ -363,7 +362,7 @@ namespace CheckMediaRequirement
                             mediaRequirement.numberOfBDRom = mediaId.DiscCount;
                             bool isEnoughBDSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                    createRecoveryDiscs.IsEnoughHDDSpaceForMediaType
-                                                       (mediaId.ID, ref recSize);
+                                                       (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
                                                              !isEnoughBDSpace;
                             break;
@@ -371,7 +370,7 @@ namespace CheckMediaRequirement
                             mediaRequirement.numberOfBDDualLayer = mediaId.DiscCount;
                             bool isEnoughBDDlSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                      createRecoveryDiscs.IsEnoughHDDSpaceForMediaType
-                                                         (mediaId.ID, ref recSize);
+                                                         (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
                                                              !isEnoughBDDlSpace;
                             break;

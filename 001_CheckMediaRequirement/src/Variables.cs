@@ -1,4 +1,4 @@
-using VAIORecoveryMedia;
+using PELVOVANRecoveryMedia;
 
 namespace CheckMediaRequirement
 {
