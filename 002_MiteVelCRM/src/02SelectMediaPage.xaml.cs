@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 
-using MiteVelToolkit;
-
 using MiteVelToolkit.Metrics;
 
 namespace MiteVel.CRM

@@ -4,14 +4,8 @@ using System.Windows.Media.Animation;
 
 using System.Windows.Navigation;
 
-using Microsoft.WindowsAPICodePack.Dialogs;
-
-using MiteVelToolkit;
-
 using MiteVelToolkit.Metrics;
 
-
-using PELVOVANRecoveryMedia;
 
 namespace MiteVel.CRM
 {

@@ -10,11 +10,8 @@ using System.Windows.Forms;
 using System.Security.Principal;
 using System.Runtime.InteropServices;
 using System.IO;
-using MiteVel.Utilities.Log;
 using Microsoft.Win32;
 using MiteVel.Utilities;
-using MiteVel.Utilities.VCUtilities;
-using MiteVel.Utilities.KeyUtilities;
 using System.Xml;
 
 namespace MiteVel.CRM

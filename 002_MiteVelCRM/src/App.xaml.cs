@@ -5,7 +5,6 @@ using System.Diagnostics;
 using MiteVel.Utilities.VCUtilities;
 using MiteVel.Utilities;
 using MiteVelToolkit.App;
-using MiteVelToolkit;
 
 namespace MiteVel.CRM
 {
@@ -85,9 +84,9 @@ namespace MiteVel.CRM
                 // The lock is released only when this instance took it, so it never frees a lock
                 // held by another run.
                 if (_isGetLock &&
-                AppCore.StateManager.IsLocked(StateManager.LockType.Crm))
+                AppCore.StateManager.IsLocked(MiteVelToolkit.StateManager.LockType.CDDVDopeation))
                 {
-                    AppCore.StateManager.ReleaseLock(StateManager.LockType.Crm);
+                    AppCore.StateManager.ReleaseLock(MiteVelToolkit.StateManager.LockType.CDDVDopeation);
                 }
             }
         }

@@ -15,11 +15,10 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using MiteVel.Utilities;
 using VCUtilities = MiteVel.Utilities.VCUtilities;
 using MiteVel.Utilities.KeyUtilities;
 using PELVOVANRecoveryMedia;
-using CreateRecoveryMediaBL;
+using static MiteVel.CRM.CreateRecoveryMediaBL;
 using MiteVelToolkit.Styles;
 
 namespace MiteVel.CRM

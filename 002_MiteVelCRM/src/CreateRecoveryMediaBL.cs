@@ -941,11 +941,11 @@ namespace MiteVel.CRM
         public bool CompareResult(bool? compareResult)
         {
             bool bHdSpaceVisible;
-            // A value from the agent's callback is used as given. With null, the agent is asked
-            // about the selected drive at the current SelectDiscIndex.
+            // The agent's callback sends true when space is NOT enough, so its value is negated.
+            // With null, the agent is asked about the selected drive at the current SelectDiscIndex.
             if (compareResult.HasValue)
             {
-                bHdSpaceVisible = compareResult.Value;
+                bHdSpaceVisible = !compareResult.Value;
             }
             else
             {

@@ -101,6 +101,9 @@ namespace MiteVel.CRM
                 // Init runs only after every handler and the dispatcher are set, so events it
                 // raises reach this window.
                 _crmBL.Init();
+                // The pages are built here, so the BL's picture events have subscribers before
+                // the library reports anything.
+                this.Navigate(_01IntroPage.GetInstance());
             }
             catch (Exception e)
             {
@@ -132,7 +135,7 @@ namespace MiteVel.CRM
             _waitWindow.Show();
 
             // Force refresh wait window
-            MiteVel.CRM.Sleep sp = new MiteVel.CRM.Sleep();
+            MiteVel.Sleep sp = new MiteVel.Sleep();
             sp.Sleeper(10);
         }
 

@@ -1,5 +1,4 @@
 using System;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using PELVOVANRecoveryMedia;
 
 namespace MiteVel.CRM

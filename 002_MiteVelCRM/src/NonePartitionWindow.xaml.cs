@@ -6,10 +6,9 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Shapes;
 using System.Windows.Interop;
-using MiteVel.Recovery.Utilities;
-using MiteVelBkupRstrCore;
+using MiteVel.Utilities.VCUtilities;
 using System.Runtime.InteropServices;
-using MiteVelRecoveryToolkit.Styles;
+using MiteVelToolkit.Styles;
 using Microsoft.Win32;
 using System.IO;
 using System.Diagnostics;
@@ -180,7 +179,7 @@ namespace MiteVel.CRM
             {
                 if (null != _crmBL)
                 {
-                    _crmBL.ShowCRMHelpByPressF1();
+                    _crmBL.ClickHelp();
                 }
                 e.Handled = true;
             }

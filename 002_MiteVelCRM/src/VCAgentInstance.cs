@@ -1,7 +1,4 @@
-using MiteVel.Utilities.Log;
 using System.Management;
-using MiteVel.Utilities;
-using MiteVel.Utilities.VCAgentFunction;
 
 namespace MiteVel.CRM
 {

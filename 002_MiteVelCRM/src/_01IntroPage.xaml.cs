@@ -3,11 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
-using MiteVel.Utilities.VCData;
-using MiteVel.Utilities.VCUtilities;
-using MiteVelToolkit.UI;
 using MiteVelToolkit.Metrics;
-using MiteVelToolkit.SystemSetting;
 
 
 

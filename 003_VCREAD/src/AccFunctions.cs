@@ -1,12 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using MiteVelRecoveryToolkit.Metrics;
-using VCF = MiteVelRecovery.Utilities.VCCommonFunc;
+using MiteVelToolkit.Metrics;
 using System.Windows;
 using System.Collections.Generic;
 using System.Management;
-using MiteVelRecovery.Utilities;
+using MiteVel.Utilities;
 using System.IO;
 using System.Windows.Interop;
 using System.Windows.Media;

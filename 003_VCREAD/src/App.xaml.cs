@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Windows;
-using MiteVelRecovery.Utilities;
-using MiteVelRecoveryToolkit.Metrics;
+using MiteVel.Utilities;
 using System.Diagnostics;
-using MiteVelRecoveryToolkit.Services;
-using VCF = MiteVelRecovery.Utilities.VCCommonFunc;
+using VCF = MiteVel.Utilities.VCUtilities.VCCommonFunc;
 
 
 namespace VCREAD
@@ -36,7 +34,7 @@ namespace VCREAD
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            // The reinstall runs synchronously on the UI thread before OnStartup returns.
+            // Run shows the wizard window; the application ends when it closes.
             ReinstallApp app = new ReinstallApp();
             app.Run();
         }

@@ -7,12 +7,9 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Management;
-using MiteVelRecovery.Utilities;
-using MiteVelRecoveryToolkit.Metrics;
-using MiteVelRecoveryToolkit.Styles;
-using MiteVelRecoveryToolkit.UI;
+using MiteVel.Utilities.VCUtilities;
+using MiteVelToolkit.Styles;
 using System.Runtime.InteropServices;
-using MiteVelRecoveryToolkit.Controller;
 
 namespace VCREAD
 {

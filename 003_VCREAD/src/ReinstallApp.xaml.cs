@@ -7,9 +7,9 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using VAIOREAD;
-using MiteVelRecovery.Utilities;
+using MiteVel.Utilities.VCUtilities;
 using System.ComponentModel;
-using MiteVelRecoveryToolkit.App;
+using MiteVelToolkit.App;
 using System.Management;
 using System.Windows.Interop;
 using System.Windows.Input;
@@ -17,9 +17,8 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
 using Microsoft.WindowsAPICodePack.Dialogs;
-using MiteVelRecoveryToolkit;
-using MiteVelRecoveryToolkit.Metrics;
-using MiteVelRecoveryToolkit.Styles;
+using MiteVelToolkit.Metrics;
+using MiteVelToolkit.Styles;
 using System.ComponentModel.Composition;
 using System.Windows.Threading;
 
@@ -198,7 +197,7 @@ namespace VCREAD
                         text = VCComm.ReadResourceValue("VAIOResource", "ErrorGettingAppDriver");
                         break;
                 }
-                TaskDialogWrapper.Show(this, CAPTION, text, string.Empty, TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Error);
+                TaskDialogWrapper.Show(this, CAPTION, text, string.Empty, (int)TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Error);
                 Close();
             }
         }
@@ -274,7 +273,7 @@ namespace VCREAD
                         break;
                 }
 
-                TaskDialogResult result = TaskDialogWrapper.Show(this, CAPTION, message, string.Empty, TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel, TaskDialogStandardIcon.Information);
+                TaskDialogResult result = TaskDialogWrapper.Show(this, CAPTION, message, string.Empty, (int)(TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel), TaskDialogStandardIcon.Information);
                 // Only Ok lets recovery proceed. Cancel or dismissing the dialog returns false.
                 return (result == TaskDialogResult.Ok);
             }
@@ -308,7 +307,7 @@ namespace VCREAD
             Mouse.OverrideCursor = null;
 
             string message = VCComm.ReadResourceValue("VAIOResource", "InsertRecoveryMedia");
-            TaskDialogResult result = TaskDialogWrapper.Show(this, CAPTION, message, string.Empty, TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel, TaskDialogStandardIcon.Information);
+            TaskDialogResult result = TaskDialogWrapper.Show(this, CAPTION, message, string.Empty, (int)(TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel), TaskDialogStandardIcon.Information);
 
             Mouse.OverrideCursor = Cursors.Wait;
             return (result == TaskDialogResult.Ok);
@@ -499,7 +498,7 @@ namespace VCREAD
             {
                 TaskDialogWrapper.Show(this, CAPTION,
                   VCComm.ReadResourceValue("VAIOResource", "FeatureNotSupportedInAuditMessage"),
-                  string.Empty, TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.None);
+                  string.Empty, (int)TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.None);
             }
             return rc;
         }
@@ -663,7 +662,7 @@ namespace VCREAD
                 ex.Message));
 
             string message = VCComm.ReadResourceValue("VAIOResource", "ErrorGettingAppDriver");
-            TaskDialogWrapper.Show(this, CAPTION, message, string.Empty, TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Error);
+            TaskDialogWrapper.Show(this, CAPTION, message, string.Empty, (int)TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Error);
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace VCREAD
         /// <summary>
         /// Last known window rect, used as the maximize bounds in WndProc.
         /// </summary>
-        private MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.RECT _rect = new MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.RECT();
+        private MiteVelToolkit.Styles.MaxWindowStyleType.RECT _rect = new MiteVelToolkit.Styles.MaxWindowStyleType.RECT();
         private IntPtr _hwnd;
 
         private const int GWL_STYLE = -16;
@@ -55,7 +55,7 @@ namespace VCREAD
         [DllImport("user32.dll")]
         static extern int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong);
 
-        MiteVelRecovery.Utilities.VCCommonFunc VCComm = MiteVelRecovery.Utilities.VCCommonFunc.Instance;
+        MiteVel.Utilities.VCUtilities.VCCommonFunc VCComm = MiteVel.Utilities.VCUtilities.VCCommonFunc.Instance;
 
         /// <summary>
         /// completion status
@@ -400,14 +400,14 @@ namespace VCREAD
                     {
                         if (mv.IsSelected)
                         {
-                            MiteVelRecoveryToolkit.Metrics.MetricsController.LogItem("RecoveryRestore", "AppDriverInstalled", mv.Name);
+                            MiteVelToolkit.Metrics.MetricsController.LogItem("RecoveryRestore", "AppDriverInstalled", mv.Name);
                         }
                     }
                     foreach (ModuleView mv in appsDriversRecovery.Drivers)
                     {
                         if (mv.IsSelected)
                         {
-                            MiteVelRecoveryToolkit.Metrics.MetricsController.LogItem("RecoveryRestore", "AppDriverInstalled", mv.Name);
+                            MiteVelToolkit.Metrics.MetricsController.LogItem("RecoveryRestore", "AppDriverInstalled", mv.Name);
                         }
                     }
                     break;
@@ -474,7 +474,7 @@ namespace VCREAD
                 _hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
                 // The hook supplies WndProc, which limits maximizing to the saved rect.
                 HwndSource.FromHwnd(_hwnd).AddHook(new HwndSourceHook(WndProc));
-                MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.GetWindowRect(_hwnd, ref _rect);
+                MiteVelToolkit.Styles.MaxWindowStyleType.GetWindowRect(_hwnd, ref _rect);
             }
             catch
             {
@@ -502,6 +502,11 @@ namespace VCREAD
             this.Close();
         }
 
+        private void btnLater_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
         private void CurrentWindow_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.F1)
@@ -521,7 +526,7 @@ namespace VCREAD
             // given to a minimized window, is never used as the maximize bounds.
             if (((Window)sender).Left >= 0)
             {
-                MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.GetWindowRect(_hwnd, ref _rect);
+                MiteVelToolkit.Styles.MaxWindowStyleType.GetWindowRect(_hwnd, ref _rect);
             }
         }
 
@@ -536,7 +541,7 @@ namespace VCREAD
                 switch (msg)
                 {
                     case 0x24: // WM_GETMINMAXINFO
-                        MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.MINMAXINFO minmax = (MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.MINMAXINFO));
+                        MiteVelToolkit.Styles.MaxWindowStyleType.MINMAXINFO minmax = (MiteVelToolkit.Styles.MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MiteVelToolkit.Styles.MaxWindowStyleType.MINMAXINFO));
                         // The maximized size and position equal the last saved rect, so maximizing
                         // leaves the window in place. A rect of left 100, right 740 gives a
                         // maximum width of 640.
@@ -547,12 +552,12 @@ namespace VCREAD
                         Marshal.StructureToPtr(minmax, lParam, true);
 
                         // clear the maximized style
-                        int style = MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.GetWindowLong(_hwnd, GWL_STYLE);
+                        int style = MiteVelToolkit.Styles.MaxWindowStyleType.GetWindowLong(_hwnd, GWL_STYLE);
                         // GetWindowLong returns 0 on failure, and writing 0 back would wipe every
                         // style bit.
                         if (style != 0)
                         {
-                            MiteVelRecoveryToolkit.Styles.MaxWindowStyleType.SetWindowLong(_hwnd, GWL_STYLE, style & (~0x1000000));
+                            MiteVelToolkit.Styles.MaxWindowStyleType.SetWindowLong(_hwnd, GWL_STYLE, style & (~0x1000000));
                         }
 
                         // Marking the message handled stops WPF from overwriting the edited

@@ -2,6 +2,7 @@
 // that the library reads. Here it is the folder named by the environment variable RECOVERY_MEDIA_IMAGE, and
 // the recovery size is the total size of its files.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace PELVOVANRecoveryMedia
@@ -25,6 +26,89 @@ namespace PELVOVANRecoveryMedia
                 size += (ulong)new FileInfo(file).Length;
             }
             return true;
+        }
+
+        /// <summary>
+        /// The image's files in ordinal order of their paths: the order in which they fill the discs.
+        /// </summary>
+        public static string[] GetFiles()
+        {
+            string[] files = Directory.GetFiles(Folder, "*", SearchOption.AllDirectories);
+            Array.Sort(files, StringComparer.Ordinal);
+            return files;
+        }
+
+        /// <summary>
+        /// count bytes of the image from offset, its files taken one after another, in chunks.
+        /// </summary>
+        public static IEnumerable<byte[]> Read(ulong offset, ulong count)
+        {
+            foreach (string file in GetFiles())
+            {
+                ulong length = (ulong)new FileInfo(file).Length;
+                if (offset >= length)
+                {
+                    offset -= length;
+                    continue;
+                }
+                using (FileStream input = File.OpenRead(file))
+                {
+                    input.Seek((long)offset, SeekOrigin.Begin);
+                    foreach (byte[] chunk in Chunks(input, Math.Min(count, length - offset)))
+                    {
+                        count -= (ulong)chunk.Length;
+                        yield return chunk;
+                    }
+                }
+                offset = 0;
+                if (count == 0)
+                {
+                    yield break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Up to count bytes of input from where it stands, in chunks of at most 1 MB.
+        /// </summary>
+        public static IEnumerable<byte[]> Chunks(Stream input, ulong count)
+        {
+            while (count > 0)
+            {
+                byte[] chunk = new byte[(int)Math.Min(count, 1 << 20)];
+                int read = input.Read(chunk, 0, chunk.Length);
+                if (read == 0)
+                {
+                    yield break;
+                }
+                Array.Resize(ref chunk, read);
+                count -= (ulong)read;
+                yield return chunk;
+            }
+        }
+
+        /// <summary>
+        /// Whether written holds exactly the expected bytes.
+        /// </summary>
+        public static bool Same(Stream written, IEnumerable<byte[]> expected)
+        {
+            foreach (byte[] chunk in expected)
+            {
+                byte[] read = new byte[chunk.Length];
+                int total = 0, n;
+                while (total < read.Length && (n = written.Read(read, total, read.Length - total)) > 0)
+                {
+                    total += n;
+                }
+                for (int i = 0; i < chunk.Length; i++)
+                {
+                    if (total != chunk.Length || read[i] != chunk[i])
+                    {
+                        return false;
+                    }
+                }
+            }
+            return written.ReadByte() == -1;
         }
     }
 }
