@@ -105,16 +105,26 @@ namespace PELVOVANRecoveryMedia
             _watching = false;
         }
 
+        /// <summary>
+        /// The recorder's folder, or null when no recorder has this index.
+        /// </summary>
+        private string Recorder(int index)
+        {
+            ArrayList recorders = RecordersList;
+            return index >= 0 && index < recorders.Count ? (string)recorders[index] : null;
+        }
+
+        // A recorder index that names no recorder has no disc: NotPresent, Unknown.
         public MediaState GetMediaState(int recorder)
         {
             MediaType type;
-            return ReadMedia((string)RecordersList[recorder], out type);
+            return ReadMedia(Recorder(recorder), out type);
         }
 
         public MediaType GetMediaType(int recorder)
         {
             MediaType type;
-            ReadMedia((string)RecordersList[recorder], out type);
+            ReadMedia(Recorder(recorder), out type);
             return type;
         }
 
@@ -211,7 +221,7 @@ namespace PELVOVANRecoveryMedia
         private static MediaState ReadMedia(string folder, out MediaType type)
         {
             type = MediaType.Unknown;
-            string media = Path.Combine(folder, MEDIA_FILE);
+            string media = folder == null ? null : Path.Combine(folder, MEDIA_FILE);
             if (!File.Exists(media))
             {
                 return MediaState.NotPresent;
