@@ -3,6 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 
+using MiteVelToolkit;
+
 using MiteVelToolkit.Metrics;
 
 namespace MiteVel.CRM

@@ -5,6 +5,10 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 
+using Microsoft.WindowsAPICodePack.Dialogs;
+
+using MiteVelToolkit;
+
 using MiteVelToolkit.Metrics;
 
 

@@ -4,8 +4,14 @@ using System.Windows.Media.Animation;
 
 using System.Windows.Navigation;
 
+using Microsoft.WindowsAPICodePack.Dialogs;
+
+using MiteVelToolkit;
+
 using MiteVelToolkit.Metrics;
 
+
+using PELVOVANRecoveryMedia;
 
 namespace MiteVel.CRM
 {

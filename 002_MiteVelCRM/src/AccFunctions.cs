@@ -12,6 +12,8 @@ using System.Runtime.InteropServices;
 using System.IO;
 using Microsoft.Win32;
 using MiteVel.Utilities;
+using MiteVel.Utilities.VCUtilities;
+using MiteVel.Utilities.KeyUtilities;
 using System.Xml;
 
 namespace MiteVel.CRM

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using MiteVel.Utilities.VCUtilities;
 using MiteVel.Utilities;
 using MiteVelToolkit.App;
+using MiteVelToolkit;
 
 namespace MiteVel.CRM
 {

@@ -15,6 +15,7 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using Microsoft.WindowsAPICodePack.Dialogs;
+using MiteVel.Utilities;
 using VCUtilities = MiteVel.Utilities.VCUtilities;
 using MiteVel.Utilities.KeyUtilities;
 using PELVOVANRecoveryMedia;

@@ -1,4 +1,5 @@
 using System;
+using Microsoft.WindowsAPICodePack.Dialogs;
 using PELVOVANRecoveryMedia;
 
 namespace MiteVel.CRM

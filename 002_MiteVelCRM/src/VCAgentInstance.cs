@@ -1,4 +1,5 @@
 using System.Management;
+using MiteVel.Utilities;
 
 namespace MiteVel.CRM
 {

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
+using MiteVel.Utilities.VCUtilities;
 using MiteVelToolkit.Metrics;
 
 

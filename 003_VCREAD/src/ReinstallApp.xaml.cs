@@ -17,6 +17,7 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Controls.Primitives;
 using Microsoft.WindowsAPICodePack.Dialogs;
+using MiteVelRecoveryToolkit;
 using MiteVelToolkit.Metrics;
 using MiteVelToolkit.Styles;
 using System.ComponentModel.Composition;

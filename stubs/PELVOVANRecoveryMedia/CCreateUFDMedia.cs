@@ -4,7 +4,7 @@
 // and the power line from Devices.cs. A drive's capacity is the free space of its folder's file system, a
 // read-only folder is a write-protected drive, and creating a drive empties its folder ("format") and copies
 // the image's files into it. While initialized, the drives are looked at every second and changes are
-// raised as events.
+// raised as events. The power line is a setting, fixed while the program runs, so it never changes.
 using System;
 using System.Collections;
 using System.IO;
@@ -23,7 +23,8 @@ namespace PELVOVANRecoveryMedia
         public delegate void OnUpdateProgressHandler(object sender, UpdateProgressEventArgs e);
 
         public event OnInitializeFinishedEventHandler InitializeFinishedEvent;
-        public event OnPowerChangedEventHandler PowerChangedEvent;
+        // The power line never changes here (see above), so subscribers are never called.
+        public event OnPowerChangedEventHandler PowerChangedEvent { add { } remove { } }
         public event OnUFDListChangedHandler UFDListChangedEvent;
         public event OnUFDStateChangedEventHandler UFDStateChangedEvent;
         public event OnUFDFinishedEventHandler UFDFinishedEvent;
@@ -31,6 +32,7 @@ namespace PELVOVANRecoveryMedia
         public event OnUpdateProgressHandler UpdateProgressEvent;
 
         private volatile bool _watching;
+        private int _progress = -1;
 
         public bool IsACPowerOn
         {
@@ -175,7 +177,8 @@ namespace PELVOVANRecoveryMedia
                 {
                     throw new VRCException(VRCErrorCodes.NoRecoveryPartition);
                 }
-                double work = DoUFDVerification ? 2.0 * size : size, done = 0;
+                double work = DoUFDVerification ? 2.0 * size : size;
+                double done = 0;
                 RaiseWriteStatus(UFDWriteAction.PREPARED);
 
                 result = UFDFinishedResultValue.CREATEUFDMEDIA_ERROR_FORMAT_DISK_FAILED;
@@ -206,7 +209,8 @@ namespace PELVOVANRecoveryMedia
                         foreach (byte[] chunk in RecoveryImage.Chunks(input, ulong.MaxValue))
                         {
                             output.Write(chunk, 0, chunk.Length);
-                            RaiseProgress((done += chunk.Length) * 100 / work);
+                            done += chunk.Length;
+                            RaiseProgress(done * 100 / work);
                         }
                     }
                 }
@@ -224,7 +228,8 @@ namespace PELVOVANRecoveryMedia
                             {
                                 throw new VRCException(VRCErrorCodes.MissingOrCorruptedFiles);
                             }
-                            RaiseProgress((done += input.Length) * 100 / work);
+                            done += input.Length;
+                            RaiseProgress(done * 100 / work);
                         }
                     }
                 }
@@ -257,41 +262,30 @@ namespace PELVOVANRecoveryMedia
             }
         }
 
-        private int _progress = -1;
-
         private void RaiseProgress(double percent)
         {
             OnUpdateProgressHandler handler = UpdateProgressEvent;
             if ((int)percent != _progress && handler != null)
             {
-                handler(this, new UpdateProgressEventArgs(_progress = (int)percent));
+                _progress = (int)percent;
+                handler(this, new UpdateProgressEventArgs(_progress));
             }
         }
 
         /// <summary>
-        /// Looks at the drives and the power line every second until uninitialized: a drive attached or
-        /// detached raises UFDListChangedEvent, a drive that becomes usable or unusable (its capacity against the
-        /// recovery size) UFDStateChangedEvent, a change of power PowerChangedEvent.
+        /// Looks at the drives every second until uninitialized: a drive attached or detached raises
+        /// UFDListChangedEvent, a drive that becomes usable or unusable (its capacity against the recovery size)
+        /// UFDStateChangedEvent.
         /// </summary>
         private void Watch()
         {
             ArrayList drives = UFDList;
             bool[] usable = Usable(drives);
-            bool power = IsACPowerOn;
             while (_watching)
             {
                 Thread.Sleep(1000);
                 try
                 {
-                    if (power != IsACPowerOn)
-                    {
-                        power = !power;
-                        OnPowerChangedEventHandler powerChanged = PowerChangedEvent;
-                        if (powerChanged != null)
-                        {
-                            powerChanged(this, new PowerChangedEventArgs(power));
-                        }
-                    }
                     ArrayList now = UFDList;
                     bool[] nowUsable = Usable(now);
                     if (!Devices.SameList(now, drives))
@@ -316,9 +310,13 @@ namespace PELVOVANRecoveryMedia
                     drives = now;
                     usable = nowUsable;
                 }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                catch (IOException)
                 {
                     // A drive changed while it was read: it is looked at again in a second.
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // As above.
                 }
             }
         }

@@ -167,7 +167,8 @@ namespace PELVOVANRecoveryMedia
                     throw new VRCException(VRCErrorCodes.InvalidArg);
                 }
                 ulong count = Math.Min(Capacity(type), _recoverySize - offset);
-                double work = verify ? 2.0 * count : count, done = 0;
+                double work = verify ? 2.0 * count : count;
+                double done = 0;
                 string disc = Path.Combine(folder, "disc" + (discIndex + 1) + ".img");
 
                 RaiseWriteStatus(WriteAction.CREATE_IMAGE);
@@ -177,7 +178,8 @@ namespace PELVOVANRecoveryMedia
                     foreach (byte[] chunk in RecoveryImage.Read(offset, count))
                     {
                         output.Write(chunk, 0, chunk.Length);
-                        SetProgress((done += chunk.Length) * 100 / work);
+                        done += chunk.Length;
+                        SetProgress(done * 100 / work);
                     }
                 }
                 if (verify)
@@ -235,13 +237,12 @@ namespace PELVOVANRecoveryMedia
         }
 
         /// <summary>
-        /// Looks at the recorders and the power line every second until uninitialized: a recorder attached or
-        /// detached raises DiscListChangedEvent; a disc inserted, removed or written raises
-        /// MediaStateChangeEvent, then MediaTypeChangeEvent; a change of power the property change IsACPowerOn.
+        /// Looks at the recorders every second until uninitialized: a recorder attached or detached raises
+        /// DiscListChangedEvent; a disc inserted, removed or written raises MediaStateChangeEvent, then
+        /// MediaTypeChangeEvent.
         /// </summary>
         private void Watch()
         {
-            bool power = IsACPowerOn;
             ArrayList recorders = RecordersList;
             MediaState[] states = new MediaState[recorders.Count];
             MediaType[] types = new MediaType[recorders.Count];
@@ -254,15 +255,6 @@ namespace PELVOVANRecoveryMedia
                 Thread.Sleep(1000);
                 try
                 {
-                    if (power != IsACPowerOn)
-                    {
-                        power = !power;
-                        PropertyChangedEventHandler powerChanged = PropertyChanged;
-                        if (powerChanged != null)
-                        {
-                            powerChanged(this, new PropertyChangedEventArgs("IsACPowerOn"));
-                        }
-                    }
                     ArrayList now = RecordersList;
                     if (!Devices.SameList(now, recorders))
                     {
@@ -301,9 +293,13 @@ namespace PELVOVANRecoveryMedia
                         }
                     }
                 }
-                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                catch (IOException)
                 {
                     // A folder changed while it was read: it is looked at again in a second.
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // As above.
                 }
             }
         }

@@ -95,9 +95,14 @@ namespace PELVOVANRecoveryMedia
             foreach (byte[] chunk in expected)
             {
                 byte[] read = new byte[chunk.Length];
-                int total = 0, n;
-                while (total < read.Length && (n = written.Read(read, total, read.Length - total)) > 0)
+                int total = 0;
+                while (total < read.Length)
                 {
+                    int n = written.Read(read, total, read.Length - total);
+                    if (n == 0)
+                    {
+                        break;
+                    }
                     total += n;
                 }
                 for (int i = 0; i < chunk.Length; i++)

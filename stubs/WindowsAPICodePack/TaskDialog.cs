@@ -22,11 +22,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
     public enum TaskDialogCommonButtons
     {
         OK = 0x1,
-        Yes = 0x2,
-        No = 0x4,
-        Cancel = 0x8,
-        Retry = 0x10,
-        Close = 0x20
+        Cancel = 0x8
     }
 
     public enum TaskDialogStandardIcon
