@@ -22,14 +22,18 @@ namespace CheckMediaRequirement
                                         new CheckMediaRequirementBL.CheckRequirementFinshedHandler(CheckRequirementFinished);
 
                     }
-                    catch (Exception) { }
+                    catch (Exception)
+                    {
+                        // No finish event will come, so Main is released here.
+                        _eventHandle.Set();
+                    }
                 })
                 {
                     // Background thread, so it cannot keep the process alive once Main returns.
                     IsBackground = true
                 };
                 workThread.Start();
-                // Blocks until the first finish event; with no event the process never exits. Exit
+                // Blocks until the first finish event, or until building the instance fails. Exit
                 // code is always 0.
                 _eventHandle.WaitOne();
             }
@@ -38,10 +42,12 @@ namespace CheckMediaRequirement
         }
 
         /// <summary>
-        /// Every outcome rewrites the settings file before the handle is released.
+        /// The first outcome rewrites the settings file before the handle is released. The handler
+        /// is detached first, so a failed write, which raises EXCEPTION again, cannot re-enter it.
         /// </summary>
         private static void CheckRequirementFinished(CheckRequirementFinshedArgs e)
         {
+            _crmInstance.OnCheckRequirementFinished -= CheckRequirementFinished;
             switch (e)
             {
                 case CheckRequirementFinshedArgs.SUCCESS:

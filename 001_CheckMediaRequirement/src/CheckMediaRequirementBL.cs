@@ -94,8 +94,8 @@ namespace CheckMediaRequirement
                     XMLWrapper mediaReqInfoXML = fileXML.FindChild(MEDIA_REQUIREMENT);
                     if (null != mediaReqInfoXML)
                     {
-                          // Each call returns the parent node, so the next lookup starts from
-                          // MediaRequirement again; the chain depends on that return value.
+                          // Each call returns MediaRequirement again (a found child's parent), so
+                          // the next lookup starts there; the chain depends on that return value.
                           mediaReqInfoXML = SetChildNodeValue(mediaReqInfoXML,
                                                                         "DVD",
                                                                         mediaRequirementInfo.numberOfDVDRom.ToString());
@@ -158,7 +158,8 @@ namespace CheckMediaRequirement
         }
         /// <summary>
         /// Construction starts the asynchronous initialisation; results arrive later through
-        /// OnInitializeFinished and then createUFDMedia_InitializeFinishedEvent.
+        /// OnInitializeFinished and then createUFDMedia_InitializeFinishedEvent. If the disc
+        /// component cannot be built or initialised, the exception is thrown to the caller.
         /// </summary>
         public CheckMediaRequirementBL()
         {
@@ -168,7 +169,9 @@ namespace CheckMediaRequirement
             }
             catch (Exception)
             {
+                // Nothing has subscribed yet, so the failure also goes to the caller.
                 TriggerExceptionEvent();
+                throw;
             }
             if (null != createRecoveryDiscs)
             {
@@ -187,7 +190,9 @@ namespace CheckMediaRequirement
             }
             catch (Exception)
             {
+                // Runs inside the constructor, before anything has subscribed.
                 TriggerExceptionEvent();
+                throw;
             }
         }
         private void InitUFB()
@@ -298,6 +303,7 @@ namespace CheckMediaRequirement
             catch (Exception)
             {
                 TriggerExceptionEvent();
+                return;
             }
             // Rounds up to whole gigabytes: 4,200,000,000 bytes gives 4 with a remainder, so 5 GB.
             int requirementGBSize = (int)(size /GBYTES);
@@ -305,14 +311,12 @@ namespace CheckMediaRequirement
             {
                 requirementGBSize++;
             }
-            // A zero size, from failure or an empty recovery image, leaves the previous value (0
-            // by default) in place.
+            // A zero size, from an empty recovery image, leaves the previous value (0 by default)
+            // in place.
             if (requirementGBSize > 0)
             {
                 _requirementSize = requirementGBSize;
             }
-            // Success is raised even after an exception event above, so the finish handler can run
-            // twice.
             TriggerSuccessEvent();
         }
 
@@ -380,8 +384,8 @@ namespace CheckMediaRequirement
         }
 
         /// <summary>
-        /// Updates the value attribute of the named child and returns the parent of whatever node
-        /// is current afterwards; an empty value leaves the attribute unchanged.
+        /// Updates the value attribute of the named child and returns the node it started from; an
+        /// empty value leaves the attribute unchanged, and a missing child changes nothing.
         /// </summary>
         private XMLWrapper SetChildNodeValue(XMLWrapper xml, string node, string value)
         {
@@ -391,9 +395,8 @@ namespace CheckMediaRequirement
                 {
                     xml.UpdateAttribute("value", value);
                 }
+                xml = xml.GetParent();
             }
-            // Runs even when xml is null or the child was not found.
-            xml = xml.GetParent();
             return xml;
         }
 

@@ -147,13 +147,15 @@ namespace MiteVel.CRM
                         {
                             System.Management.ManagementScope scope = new ManagementScope(@"\\.\root\cimv2");
                             ObjectQuery query = new ObjectQuery("select PNPDeviceID from win32_videocontroller");
-                            ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
-                            ManagementObjectCollection queryResults = searcher.Get();
-
-                            foreach (ManagementObject record in queryResults)
+                            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query))
+                            using (ManagementObjectCollection queryResults = searcher.Get())
                             {
-                                if (record["PNPDeviceID"].ToString().Contains(id))
-                                    ret = true;
+                                foreach (ManagementObject record in queryResults)
+                                {
+                                    if (record["PNPDeviceID"].ToString().Contains(id))
+                                        ret = true;
+                                    record.Dispose();
+                                }
                             }
                         }
                     }

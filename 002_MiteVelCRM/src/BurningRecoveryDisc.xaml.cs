@@ -466,6 +466,7 @@ namespace MiteVel.CRM
                     keyPath = Registry.LocalMachine.CreateSubKey(fullpath);
                     keyPath.SetValue(item, val);
                 }
+                keyPath.Close();
             }
             catch (Exception)
             {
@@ -772,7 +773,7 @@ namespace MiteVel.CRM
                                   switch (uvrsa.Action)
                                   {
                                       case PELVOVANRecoveryMedia.UFDWriteAction.COPYING_FILE:
-                                          DriveStatus = _vccCommonFunc.ReadResourceValue("PELVOVANResource", "Formatting");
+                                          DriveStatus = _vccCommonFunc.ReadResourceValue("PELVOVANResource", "CopyingFiles");
                                           break;
 
                                       case PELVOVANRecoveryMedia.UFDWriteAction.NOTIFY_COMPLETED:
@@ -842,11 +843,11 @@ namespace MiteVel.CRM
 
         private void UpdateFullRDVDRegKey()
         {
-            // The flag is written if any entry is disabled or selected. An empty collection writes
-            // nothing.
-            bool any = CollectionDisc.Any(d => !d.IsEnabled || d.IsSelected);
+            // The flag is written only if every entry is disabled or selected, so a set with a disc
+            // left out is not recorded as full.
+            bool all = CollectionDisc.All(d => !d.IsEnabled || d.IsSelected);
 
-            if (any)
+            if (all)
                 SetRegistryFullRDVDSet();
         }
 

@@ -303,11 +303,11 @@ namespace MiteVel.CRM
                 bool bRet = !ufdSupported;
                 if (!bRet)
                 {
+                    // Detached first, so a second initialize-finished event attaches no copies.
+                    UnsubscribeFromUFDMediaEventsForCreate();
                     createUFDMedia.PowerChangedEvent += createUFDMedia_PowerChangedEvent;
                     createUFDMedia.UFDListChangedEvent += createUFDMedia_UFDListChangedEvent;
                     createUFDMedia.UFDStateChangedEvent += createUFDMedia_UFDStateChangedEvent;
-                    // These handlers are attached on every disc initialize-finished event;
-                    // UnsubscribeFromUFDMediaEventsForCreate detaches each only once per call.
                     createUFDMedia.InitializeFinishedEvent += createUFDMedia_InitializeFinishedEvent;
 
                     try
@@ -775,11 +775,19 @@ namespace MiteVel.CRM
             try
             {
                 // Initialize runs on a background thread so the caller is not blocked; its result
-                // arrives through InitializeFinishedEvent, and an exception on that thread is not
-                // caught by the surrounding try.
+                // arrives through InitializeFinishedEvent. An exception on that thread is reported
+                // as INIT_FAIL, as a failed media query is.
                 ThreadStart threadFunc = delegate()
                 {
-                    createRecoveryDiscs.Initialize();
+                    try
+                    {
+                        createRecoveryDiscs.Initialize();
+                    }
+                    catch (Exception ex)
+                    {
+                        LogException(ex);
+                        OnInitializeFinished(this, new PELVOVANRecoveryMedia.InitEventArgs(PELVOVANRecoveryMedia.InitState.INIT_FAIL));
+                    }
                 };
 
                 Thread thread = new Thread(threadFunc);
@@ -1098,6 +1106,7 @@ namespace MiteVel.CRM
                     key.SetValue(item, val);
                     bRet = true;
                 }
+                key.Close();
             }
             catch
             {

@@ -1271,6 +1271,7 @@ namespace MiteVel.CRM
                 if (currentConfigKey != null)
                 {
                     runKeyValue = currentConfigKey.GetValue(value) as string;
+                    currentConfigKey.Close();
                 }
             }
             catch (Exception)
@@ -1729,8 +1730,9 @@ namespace MiteVel.CRM
         {
             try
             {
-            // The list is rebuilt synchronously on the UI thread. The selection fix-up is queued
-            // with BeginInvoke afterwards, so it sees both the new drives and the new _listMedia.
+            // The drive list and _listMedia are rebuilt synchronously on the UI thread, so the UI
+            // never reads _listMedia half built. The selection fix-up is queued with BeginInvoke
+            // afterwards, so it sees both the new drives and the new _listMedia.
             UIDispatcher.Invoke(
                 DispatcherPriority.Send, new Action(() =>
                 {
@@ -1748,31 +1750,31 @@ namespace MiteVel.CRM
                             _selectDiscViewModel.CollectionDrive.Add(blItem);
                         }
                     }
+
+                    try
+                    {
+                        // If a query fails, the list is left partly filled and the error is
+                        // swallowed.
+                        _listMedia.Clear();
+                        // There is one entry per supported type, with the disc count the agent reports for
+                        // a full set.
+                        ArrayList arrayTypes = MiteVel.CRM.VCAgentInstance.CRMAPIInstance.GetSupportedMediaTypesForDVD();
+                        foreach (PELVOVANRecoveryMedia.MediaType type in arrayTypes)
+                        {
+                            MediaId media = new MediaId
+                            {
+                                ID = type,
+                                Media = GetMediaTypeDescr(type),
+                                DiscCount = MiteVel.CRM.VCAgentInstance.CRMAPIInstance.GetRecoveryDiscsCountForDVD(type)
+                            };
+                            _listMedia.Add(media);
+                        }
+                    }
+                    catch
+                    {
+                    }
                 })
             );
-
-            try
-            {
-                // _listMedia is rebuilt on the calling thread, outside _syncRoot. If a query
-                // fails, the list is left partly filled and the error is swallowed.
-                _listMedia.Clear();
-                // There is one entry per supported type, with the disc count the agent reports for
-                // a full set.
-                ArrayList arrayTypes = MiteVel.CRM.VCAgentInstance.CRMAPIInstance.GetSupportedMediaTypesForDVD();
-                foreach (PELVOVANRecoveryMedia.MediaType type in arrayTypes)
-                {
-                    MediaId media = new MediaId
-                    {
-                        ID = type,
-                        Media = GetMediaTypeDescr(type),
-                        DiscCount = MiteVel.CRM.VCAgentInstance.CRMAPIInstance.GetRecoveryDiscsCountForDVD(type)
-                    };
-                    _listMedia.Add(media);
-                }
-            }
-            catch
-            {
-            }
 
             // Do this after handling the notification of the list change is complete
             UIDispatcher.BeginInvoke(DispatcherPriority.Send, new BurnDiscDelegate(DiscListChanged), null);
@@ -2216,12 +2218,7 @@ namespace MiteVel.CRM
                 set
                 {
                     _mediaStateId = value;
-                    // Setting Available raises no notification. The Available description
-                    // refreshes when MediaType is set afterwards.
-                    if (_mediaStateId != MediaState.Available)
-                    {
-                        NotifyPropertyChanged("MediaStateDescr");
-                    }
+                    NotifyPropertyChanged("MediaStateDescr");
                 }
             }
 

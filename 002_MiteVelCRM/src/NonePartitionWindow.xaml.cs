@@ -219,7 +219,8 @@ namespace MiteVel.CRM
 			}
 			catch
 			{
-
+				// The windows are hidden already and no close timer runs, so end here.
+				ShutDownAll();
 			}
 
 		}

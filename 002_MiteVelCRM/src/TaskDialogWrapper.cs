@@ -53,7 +53,14 @@ namespace MiteVel.CRM
             dialog.Caption = caption;
             dialog.Text = content;
             // Blocks until the dialog closes and returns the button pressed.
-            return dialog.Show();
+            try
+            {
+                return dialog.Show();
+            }
+            finally
+            {
+                dialog.Dispose();
+            }
             
         }
     }

@@ -106,16 +106,16 @@ namespace VCREAD
 
                         ObjectQuery theQuery = new ObjectQuery("select PNPDeviceID from win32_videocontroller");
 
-                        ManagementObjectSearcher searcher = new ManagementObjectSearcher(theScope, theQuery);
-
-                        ManagementObjectCollection theCollection = searcher.Get();
-
-
-                        foreach (ManagementObject mo in theCollection)
+                        using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(theScope, theQuery))
+                        using (ManagementObjectCollection theCollection = searcher.Get())
                         {
-                            if (mo["PNPDeviceID"].ToString().Contains(id))
+                            foreach (ManagementObject mo in theCollection)
                             {
-                                renderWithSW = true;
+                                if (mo["PNPDeviceID"].ToString().Contains(id))
+                                {
+                                    renderWithSW = true;
+                                }
+                                mo.Dispose();
                             }
                         }
                     }

@@ -125,7 +125,14 @@ namespace VCREAD
             dialog.Caption = caption;
             dialog.Text = content;
 
-            return dialog.Show();
+            try
+            {
+                return dialog.Show();
+            }
+            finally
+            {
+                dialog.Dispose();
+            }
         }
     }
 }

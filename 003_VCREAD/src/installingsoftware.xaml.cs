@@ -344,7 +344,7 @@ namespace VCREAD
         /// <returns>false, user selected cancel; true, user selected OK </returns>
         private bool DisplayMediaRequiredDialog(int discIndex)
         {
-            this.partitionId = PartitionId.HardDrive;
+            this.partitionId = PartitionId.Optical;
 
             InserMedia im = new InserMedia(discIndex);
             im.Owner = this;

@@ -42,7 +42,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Retry
     }
 
-    public class TaskDialog
+    public class TaskDialog : IDisposable
     {
         public IntPtr OwnerWindowHandle { get; set; }
         public TaskDialogStandardIcon Icon { get; set; }
@@ -88,6 +88,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 case DialogResult.Retry: return TaskDialogResult.Retry;
                 default: return TaskDialogResult.Cancel;
             }
+        }
+
+        /// <summary>The message box holds nothing once it has closed.</summary>
+        public void Dispose()
+        {
         }
 
         private class Owner : IWin32Window
