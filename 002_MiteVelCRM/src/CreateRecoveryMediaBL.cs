@@ -977,6 +977,7 @@ namespace MiteVel.CRM
             {
                 DiscDataItem item = new DiscDataItem();
                 item.IsSelected = true; // New CRD's are all enabled
+                item.IsEnabled = true;
                 _collectionDisc.Add(item);
             }
         }
