@@ -51,7 +51,7 @@ namespace MiteVel.CRM
             // The second line comes from the text resource table, unlike the USB page, which reads
             // both lines from the general resource table.
             tbStartCRD2.Text = _vcCommonFunc.ReadResourceValue("PELVOVANTextResource", "PrepareMediaWarning");
-            btnNext.Content = (object)_vcCommonFunc.ReadResourceValue("PELVOVANButtonResource", "CreateDVDBtn");
+            btnNext.Content = _vcCommonFunc.ReadResourceValue("PELVOVANButtonResource", "CreateDVDBtn");
             // DataContext is assigned after VerifyChecked, so the checkbox binding shows the
             // region default on first display.
             DataContext = _viewModel;

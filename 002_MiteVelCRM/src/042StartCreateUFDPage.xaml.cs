@@ -49,7 +49,7 @@ namespace MiteVel.CRM
             _viewModel.VerifyChecked = (int)MiteVel.Utilities.VCUtilities.VCCommonFunc.Instance.GetRegionEnumValue() != (int)MiteVel.Utilities.VCUtilities.VCCommonFunc.VCCGeo.NorthAmerica;
             tbStartCRD1.Text = _vcCommonFunc.ReadResourceValue("PELVOVANResource", "USBDriveCreateMsg1");
             tbStartCRD2.Text = _vcCommonFunc.ReadResourceValue("PELVOVANResource", "USBDriveCreateMsg2");
-            btnNext.Content = (object)_vcCommonFunc.ReadResourceValue("PELVOVANButtonResource", "CreateDVDBtn");
+            btnNext.Content = _vcCommonFunc.ReadResourceValue("PELVOVANButtonResource", "CreateDVDBtn");
             // DataContext is set last; the Verify checkbox binds two-way to VerifyChecked, so the
             // region default chosen above is what it shows first.
             DataContext = _viewModel;

@@ -132,11 +132,10 @@ namespace MiteVel.CRM
                             XmlDocument graphicXml = new XmlDocument();
                             graphicXml.LoadXml(fileContent);
 
-                            string graphicContent = graphicXml.InnerXml;
                             XmlNodeList graphicNodeList = graphicXml.GetElementsByTagName("id");
                             foreach (XmlNode graphicNode in graphicNodeList)
                             {
-                                idList.Add(graphicNode.InnerText.ToString());
+                                idList.Add(graphicNode.InnerText);
                             }
                         }
 

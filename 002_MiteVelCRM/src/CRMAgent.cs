@@ -39,7 +39,7 @@ namespace MiteVel.CRM
         /// <summary>
         /// Decimal gigabyte used for display, not 2^30.
         /// </summary>
-        const int GBYTES = (int)1000000000;
+        const int GBYTES = 1000000000;
         //reg key metric
         private const string REGISTRY_METRICE = "SOFTWARE\\Sony Corporation\\Metrics";
 

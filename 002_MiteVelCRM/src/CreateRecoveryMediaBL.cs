@@ -607,7 +607,7 @@ namespace MiteVel.CRM
                     {
                         if (autoplayToReset != -1)
                         {
-                            autoplayKey.SetValue("DisableAutoplay", (int)autoplayToReset, RegistryValueKind.DWord);
+                            autoplayKey.SetValue("DisableAutoplay", autoplayToReset, RegistryValueKind.DWord);
                         }
                         else
                         {
@@ -1720,7 +1720,6 @@ namespace MiteVel.CRM
             {
                 _discState.ACPowerOn = bIsACpowerOn;
             }
-            PropertyChangedEventArgs args = new PropertyChangedEventArgs(propertyname);
         }
 
         /// <summary>
@@ -1800,10 +1799,9 @@ namespace MiteVel.CRM
             lock (_syncRoot)
             {
                 // Make sure that this function is called atleast once
-                InitEventArgs args = new InitEventArgs(state);
                 // Flag is OR-ed, so after both callbacks it holds VCI | UFD, whatever their order.
                 _recoveryFinished.Flag |= RecoveryFinished.VCI;
-                _recoveryFinished.VCIStatus = args.State;
+                _recoveryFinished.VCIStatus = state;
                 _usbState.UFDSupported = usbIsSupported;
 
                 // If USB is not supported then don't wait for UFD initialize to finish. 

@@ -62,9 +62,8 @@ namespace VCREAD
                 Environment.Exit(0);
             }
             GetCommandLine();
-            string tmppath = VCPathManager.LangRegionFolderPath;
             System.Text.StringBuilder pathbuff = new System.Text.StringBuilder();
-            pathbuff.Append(tmppath); 
+            pathbuff.Append(VCPathManager.LangRegionFolderPath); 
             // The two parts are concatenated with no separator added, so the base path must end
             // with one.
             pathbuff.Append(_regionFolderCRM);

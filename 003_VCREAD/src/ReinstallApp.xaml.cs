@@ -946,20 +946,20 @@ namespace VCREAD
                 if (msg == 36)
                 {
                     // Size Lock
-                    MaxWindowStyleType.MINMAXINFO minMaxInfo = (MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure((IntPtr)lParam, typeof(MaxWindowStyleType.MINMAXINFO));
+                    MaxWindowStyleType.MINMAXINFO minMaxInfo = (MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MaxWindowStyleType.MINMAXINFO));
                     minMaxInfo.ptMaxSize.x = _rect.right - _rect.left;
                     minMaxInfo.ptMaxSize.y = _rect.bottom - _rect.top;
                     minMaxInfo.ptMaxPosition.x = _rect.left;
                     minMaxInfo.ptMaxPosition.y = _rect.top;
-                    Marshal.StructureToPtr(minMaxInfo, (IntPtr)lParam, true);
+                    Marshal.StructureToPtr(minMaxInfo, lParam, true);
 
                     // Clear the maximized style
-                    System.Int32 s32 = MaxWindowStyleType.GetWindowLong(_hwnd, (int)MaxWindowStyleType.GWL_STYLE);
+                    System.Int32 s32 = MaxWindowStyleType.GetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE);
                     if (s32 != 0)
                     {
                         // Only the single bit 0x01000000 is cleared and every other style bit is
                         // kept. The write is skipped when GetWindowLong returns 0.
-                        MaxWindowStyleType.SetWindowLong(_hwnd, (int)MaxWindowStyleType.GWL_STYLE, s32 & ~0x01000000);
+                        MaxWindowStyleType.SetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE, s32 & ~0x01000000);
                     }
 
                     // Marking the message handled and returning zero keeps WPF from applying its
