@@ -119,7 +119,7 @@ namespace MiteVel.CRM
                 // Shown instead of navigating, so the user stays on this page and can still pick
                 // USB.
                 _crmBL.ShowDialog(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoRecordersPresentMsg"), _vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoOpticalDriveFound"),
-                        1,
+                        (int)Microsoft.WindowsAPICodePack.Dialogs.TaskDialogCommonButtons.OK,
                         Microsoft.WindowsAPICodePack.Dialogs.TaskDialogStandardIcon.Warning);
             }
         }

@@ -90,9 +90,9 @@ namespace MiteVel.CRM
         {
             try
             {
-                // 0x0024 is WM_GETMINMAXINFO; the maximized size and position are pinned to the
+                // On WM_GETMINMAXINFO the maximized size and position are pinned to the
                 // last recorded window rectangle, so maximizing cannot grow or move the window.
-                if (msg == 0x0024)
+                if (msg == (int)MsgProp.WM_GETMINMAXINFO)
                 {
                     MaxWindowStyleType.MINMAXINFO mmi = (MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure(
                         lParam, typeof(MaxWindowStyleType.MINMAXINFO));
@@ -105,13 +105,13 @@ namespace MiteVel.CRM
 
                     Marshal.StructureToPtr(mmi, lParam, true);
 
-                    // -16 is GWL_STYLE; clearing 0x01000000 (WS_MAXIMIZE) keeps the window from
+                    // Clearing 0x01000000 (WS_MAXIMIZE) keeps the window from
                     // staying flagged as maximized. A zero style means the read failed, so nothing
                     // is written back.
-                    int style = MaxWindowStyleType.GetWindowLong(_hwnd, -16);
+                    int style = MaxWindowStyleType.GetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE);
                     if (style != 0)
                     {
-                        MaxWindowStyleType.SetWindowLong(_hwnd, -16, style & ~0x01000000);
+                        MaxWindowStyleType.SetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE, style & ~0x01000000);
                     }
 
                     // Marks the message as handled so WPF's default sizing does not overwrite the

@@ -943,7 +943,7 @@ namespace VCREAD
                 // overwritten with the rectangle saved in _rect, so maximizing leaves the window
                 // the same size and in the same place. If anything throws, handled stays false and
                 // the message gets default processing.
-                if (msg == 36)
+                if (msg == (int)MsgProp.WM_GETMINMAXINFO)
                 {
                     // Size Lock
                     MaxWindowStyleType.MINMAXINFO minMaxInfo = (MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MaxWindowStyleType.MINMAXINFO));

@@ -540,7 +540,7 @@ namespace VCREAD
             {
                 switch (msg)
                 {
-                    case 0x24: // WM_GETMINMAXINFO
+                    case (int)MiteVelToolkit.Styles.MsgProp.WM_GETMINMAXINFO:
                         MiteVelToolkit.Styles.MaxWindowStyleType.MINMAXINFO minmax = (MiteVelToolkit.Styles.MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MiteVelToolkit.Styles.MaxWindowStyleType.MINMAXINFO));
                         // The maximized size and position equal the last saved rect, so maximizing
                         // leaves the window in place. A rect of left 100, right 740 gives a
