@@ -219,7 +219,7 @@ namespace CheckMediaRequirement
             {
                 bool usbIsSupported = CCreateUFDMedia.IsUFDRecoverySupported();
                 MediaDVDInfo[] mediaDVDInfoRecords = null;
-                ArrayList arrayList = null;
+                ArrayList supportedMediaTypes = null;
 
                 // Disc counts are queried only when USB recovery is not supported; otherwise the
                 // array stays null and no disc counts are recorded.
@@ -227,17 +227,17 @@ namespace CheckMediaRequirement
                 {
                     try
                     {
-                        arrayList = createRecoveryDiscs.GetSupportedMediaTypes();
-                        mediaDVDInfoRecords = new MediaDVDInfo[arrayList.Count];
+                        supportedMediaTypes = createRecoveryDiscs.GetSupportedMediaTypes();
+                        mediaDVDInfoRecords = new MediaDVDInfo[supportedMediaTypes.Count];
 
                         // Every slot is filled first so the assignment loop below never
                         // dereferences a null entry.
-                        for (int i = 0; i < arrayList.Count; i++)
+                        for (int i = 0; i < supportedMediaTypes.Count; i++)
                         {
                             mediaDVDInfoRecords[i] = new MediaDVDInfo();
                         }
                         int index = 0;
-                        foreach (MediaType item in arrayList)
+                        foreach (MediaType item in supportedMediaTypes)
                         {
                             mediaDVDInfoRecords[index].mediaType = item;
                             mediaDVDInfoRecords[index].nCount =
@@ -344,39 +344,39 @@ namespace CheckMediaRequirement
                     {
                         case MediaType.DVD_RECOVERY:
                             mediaRequirement.numberOfDVDRom = mediaId.DiscCount;
-                            // Despite its name this flag is true when space is insufficient; the
+                            // This flag is true when space is insufficient; the
                             // negation below turns it into "enough". Any single type lacking space
                             // makes the overall result false.
-                            bool isEnoughDVDSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
+                            bool isDVDSpaceInsufficient = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                     createRecoveryDiscs.IsEnoughHDDSpaceForMediaType
                                                         (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
-                                                             !isEnoughDVDSpace;
+                                                             !isDVDSpaceInsufficient;
                             break;
                         case MediaType.DVD_RECOVERY_DUAL_LAYER:
                             mediaRequirement.numberOfDVDRomDualLayer = mediaId.DiscCount;
-                            bool isEnoughDVDDlSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
+                            bool isDVDDlSpaceInsufficient = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                       createRecoveryDiscs.
                                                           IsEnoughHDDSpaceForMediaType
                                                           (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
-                                                             !isEnoughDVDDlSpace;
+                                                             !isDVDDlSpaceInsufficient;
                             break;
                         case MediaType.BD_RECOVERY:
                             mediaRequirement.numberOfBDRom = mediaId.DiscCount;
-                            bool isEnoughBDSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
+                            bool isBDSpaceInsufficient = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                    createRecoveryDiscs.IsEnoughHDDSpaceForMediaType
                                                        (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
-                                                             !isEnoughBDSpace;
+                                                             !isBDSpaceInsufficient;
                             break;
                         case MediaType.BD_RECOVERY_DUAL_LAYER:
                             mediaRequirement.numberOfBDDualLayer = mediaId.DiscCount;
-                            bool isEnoughBDDlSpace = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
+                            bool isBDDlSpaceInsufficient = HDDState.STATE_HDD_INSUFFICIENT_SPACE ==
                                                      createRecoveryDiscs.IsEnoughHDDSpaceForMediaType
                                                          (mediaId.ID, out recSize);
                             mediaRequirement.isEnoughSpace = mediaRequirement.isEnoughSpace &&
-                                                             !isEnoughBDDlSpace;
+                                                             !isBDDlSpaceInsufficient;
                             break;
                     }
                 }

@@ -687,8 +687,8 @@ namespace MiteVel.CRM
             SystemInformationWrapper.Instance.GetModelName(ref model);
             // The bitness shown comes from whether C:\Windows\syswow64 exists: 64 if it does,
             // otherwise 32.
-            int len = Directory.Exists("C:\\Windows\\syswow64") ? 64 : 32;
-            string windows8 = WINDOWS_8 + ' ' + len.ToString(System.Globalization.CultureInfo.InvariantCulture) + _vccCommonFunc.ReadResourceValue("PELVOVANTextResource", "Bit");
+            int bitness = Directory.Exists("C:\\Windows\\syswow64") ? 64 : 32;
+            string windows8 = WINDOWS_8 + ' ' + bitness.ToString(System.Globalization.CultureInfo.InvariantCulture) + _vccCommonFunc.ReadResourceValue("PELVOVANTextResource", "Bit");
             StringBuilder status = new StringBuilder();
             // {0} is the model name and {1} is the OS text, for example "Windows 8 64" followed by
             // the Bit resource.
@@ -937,8 +937,8 @@ namespace MiteVel.CRM
             #region insert drive status
             string model = string.Empty;
             SystemInformationWrapper.Instance.GetModelName(ref model);
-            int len = Directory.Exists("C:\\Windows\\syswow64") ? 64 : 32;
-            string windows8 = WINDOWS_8 + ' ' + len.ToString(System.Globalization.CultureInfo.InvariantCulture) + _vccCommonFunc.ReadResourceValue("PELVOVANTextResource", "Bit");
+            int bitness = Directory.Exists("C:\\Windows\\syswow64") ? 64 : 32;
+            string windows8 = WINDOWS_8 + ' ' + bitness.ToString(System.Globalization.CultureInfo.InvariantCulture) + _vccCommonFunc.ReadResourceValue("PELVOVANTextResource", "Bit");
             StringBuilder status = new StringBuilder();
             // {0} is the model, {1} the OS text, {2} the 1-based disc number and {3} the
             // collection size.

@@ -152,11 +152,11 @@ namespace MiteVel.CRM
             lock (this._SyncRoot)
             {
                 double iNeedToClear = 0;
-                bool bIsEnoughHDDSpaceBySelectTarget = false;
+                bool bIsNotEnoughHDDSpaceBySelectTarget = false;
                 ArrayList recorderslist = createRecoveryDiscs.RecordersList;
                 // One flag per recorder; an entry set to true means that drive's target lacks
                 // hard-disk space, not that it has enough.
-                bool[] bIsEnoughHDDSpaceByDriver = new bool[recorderslist.Count];
+                bool[] bIsNotEnoughHDDSpaceByDriver = new bool[recorderslist.Count];
 
                 try
                 {
@@ -166,9 +166,9 @@ namespace MiteVel.CRM
                         // selected-target flag stays false.
                         if (args.NewState != PELVOVANRecoveryMedia.MediaState.STATE_UNKNOWN)
                         {
-                            // The flag is true when space is NOT enough, despite the name; the
+                            // The flag is true when space is NOT enough; the
                             // callback layer receives it in that sense.
-                            bIsEnoughHDDSpaceBySelectTarget = (createRecoveryDiscs.IsEnoughHDDSpace(_iSelectedIndex, out iNeedToClear) == PELVOVANRecoveryMedia.HDDState.HDD_NOTENOUGH_SPACE);
+                            bIsNotEnoughHDDSpaceBySelectTarget = (createRecoveryDiscs.IsEnoughHDDSpace(_iSelectedIndex, out iNeedToClear) == PELVOVANRecoveryMedia.HDDState.HDD_NOTENOUGH_SPACE);
                         }
                     }
                 }
@@ -192,16 +192,16 @@ namespace MiteVel.CRM
 
                             if (hddState == PELVOVANRecoveryMedia.HDDState.HDD_NOTENOUGH_SPACE)
                             {
-                                bIsEnoughHDDSpaceByDriver[i] = true;
+                                bIsNotEnoughHDDSpaceByDriver[i] = true;
                             }
                             else
                             {
-                                bIsEnoughHDDSpaceByDriver[i] = false;
+                                bIsNotEnoughHDDSpaceByDriver[i] = false;
                             }
                         }
                         else
                         {
-                            bIsEnoughHDDSpaceByDriver[i] = false;
+                            bIsNotEnoughHDDSpaceByDriver[i] = false;
                         }
                     }
                     catch
@@ -210,7 +210,7 @@ namespace MiteVel.CRM
                 }
 
                 _callBack.OnMediaStateChangeCallBack(args.NewState, args.Recorder,
-                                                    bIsEnoughHDDSpaceByDriver, bIsEnoughHDDSpaceBySelectTarget);
+                                                    bIsNotEnoughHDDSpaceByDriver, bIsNotEnoughHDDSpaceBySelectTarget);
             }
         }
 
@@ -227,9 +227,9 @@ namespace MiteVel.CRM
             lock (this._SyncRoot)
             {
                 double iNeedToClear = 0;
-                bool bIsEnoughHDDSpaceBySelectTarget = false;
+                bool bIsNotEnoughHDDSpaceBySelectTarget = false;
                 ArrayList recordersList = createRecoveryDiscs.RecordersList;
-                bool[] bIsEnoughHDDSpaceByDriver = new bool[recordersList.Count];
+                bool[] bIsNotEnoughHDDSpaceByDriver = new bool[recordersList.Count];
 
                 // A failure querying the selected target leaves it false, meaning "not short of
                 // space", and the per-drive loop still runs.
@@ -237,7 +237,7 @@ namespace MiteVel.CRM
                 {
                     if (_bDecteHDD)
                     {
-                        bIsEnoughHDDSpaceBySelectTarget = (createRecoveryDiscs.IsEnoughHDDSpace(_iSelectedIndex, out iNeedToClear) == PELVOVANRecoveryMedia.HDDState.HDD_NOTENOUGH_SPACE);    
+                        bIsNotEnoughHDDSpaceBySelectTarget = (createRecoveryDiscs.IsEnoughHDDSpace(_iSelectedIndex, out iNeedToClear) == PELVOVANRecoveryMedia.HDDState.HDD_NOTENOUGH_SPACE);    
                     }
                 }
                 catch { }
@@ -254,16 +254,16 @@ namespace MiteVel.CRM
 
                             if (hddState == PELVOVANRecoveryMedia.HDDState.HDD_NOTENOUGH_SPACE)
                             {
-                                bIsEnoughHDDSpaceByDriver[i] = true;
+                                bIsNotEnoughHDDSpaceByDriver[i] = true;
                             }
                             else
                             {
-                                bIsEnoughHDDSpaceByDriver[i] = false;
+                                bIsNotEnoughHDDSpaceByDriver[i] = false;
                             }
                         }
                         else
                         {
-                            bIsEnoughHDDSpaceByDriver[i] = false;
+                            bIsNotEnoughHDDSpaceByDriver[i] = false;
                         }
                     }
                     catch
@@ -273,7 +273,7 @@ namespace MiteVel.CRM
                 }
 
                 _callBack.OnMediaTypeChangeCallBack(args.NewType, args.Recorder,
-                                                        bIsEnoughHDDSpaceByDriver, bIsEnoughHDDSpaceBySelectTarget);
+                                                        bIsNotEnoughHDDSpaceByDriver, bIsNotEnoughHDDSpaceBySelectTarget);
             }            
         }
 
@@ -381,40 +381,40 @@ namespace MiteVel.CRM
         {
             lock (this._SyncRoot)
             {
-                ArrayList arrayList;
-                string lastPath = string.Empty;
+                ArrayList ufdList;
+                string drivePath = string.Empty;
 
                 try
                 {
                     // The whole list refresh shares one try; any exception drops the update
                     // silently and no callback is made.
-                    arrayList = createUFDMedia.UFDList;
-                    lastPath = string.Empty;
-                    USBDriveDataItem[] usbDriveDataItem = new USBDriveDataItem[arrayList.Count];
+                    ufdList = createUFDMedia.UFDList;
+                    drivePath = string.Empty;
+                    USBDriveDataItem[] usbDriveDataItem = new USBDriveDataItem[ufdList.Count];
 
-                    for (int i = 0; i < arrayList.Count; i++)
+                    for (int i = 0; i < ufdList.Count; i++)
                     {
                         usbDriveDataItem[i] = new USBDriveDataItem();
                     }
 
-                    if (arrayList != null)
+                    if (ufdList != null)
                     {
-                        for (int i = 0; i < arrayList.Count; i++)
+                        for (int i = 0; i < ufdList.Count; i++)
                         {
                             ulong fUFDSize = 0;
                             ulong fRecoverySize = 0;
                             createUFDMedia.GetUFDDeviceName(i, ref usbDriveDataItem[i].deviceName);
                             createUFDMedia.GetUFDVolumeName(i, ref usbDriveDataItem[i].driveName);
 
-                            // Get disk lastPath of format (C:)
-                            lastPath = arrayList[i] as string;
+                            // Get disk path of format (C:)
+                            drivePath = ufdList[i] as string;
                             // A path ending in a backslash is trimmed, e.g. "E:\" becomes "E:", so
                             // the label reads "(E:) Volume". An empty path would throw here and
                             // end the refresh.
-                            if (lastPath[lastPath.Length - 1] == '\\') lastPath = lastPath.Remove(lastPath.Length - 1);
+                            if (drivePath[drivePath.Length - 1] == '\\') drivePath = drivePath.Remove(drivePath.Length - 1);
 
                             // True representation of drive name
-                            usbDriveDataItem[i].driveName = string.Format("({0}) {1}", lastPath, usbDriveDataItem[i].driveName);
+                            usbDriveDataItem[i].driveName = string.Format("({0}) {1}", drivePath, usbDriveDataItem[i].driveName);
 
                             createUFDMedia.GetUFDCapacity(i, ref fUFDSize);
                             // The recovery size is the same for every drive but is fetched again
@@ -686,7 +686,7 @@ namespace MiteVel.CRM
         /// A new callback object is created even when the disc library fails to construct; every
         /// handler here calls through _callBack.
         /// </summary>
-        public void CreateRecoveryDiscsInstance(string strParm)
+        public void CreateRecoveryDiscsInstance(string strShutdownBlockReason)
         {
             _callBack = new CRMCallBack();
 
@@ -694,7 +694,7 @@ namespace MiteVel.CRM
             {
                 // A constructor never returns null, so the flag is false only when construction
                 // throws.
-                createRecoveryDiscs = new PELVOVANRecoveryMedia.CreateRecoveryDiscs(strParm);
+                createRecoveryDiscs = new PELVOVANRecoveryMedia.CreateRecoveryDiscs(strShutdownBlockReason);
 
                 if (null != createRecoveryDiscs)
                 {
@@ -717,19 +717,19 @@ namespace MiteVel.CRM
         /// </summary>
         public PELVOVANRecoveryMedia.HDDState JundgeIsEnoughHDDSpace(int nRecorderIndex, out double iNeedToClear)
         {
-            PELVOVANRecoveryMedia.HDDState bNeedToClearHDD = PELVOVANRecoveryMedia.HDDState.HDD_ENOUGH_SPACE;
+            PELVOVANRecoveryMedia.HDDState hddState = PELVOVANRecoveryMedia.HDDState.HDD_ENOUGH_SPACE;
 
             if (_bDecteHDD)
             {
-                bNeedToClearHDD = createRecoveryDiscs.IsEnoughHDDSpace(nRecorderIndex, out iNeedToClear);
+                hddState = createRecoveryDiscs.IsEnoughHDDSpace(nRecorderIndex, out iNeedToClear);
             }
             else
             {
-                bNeedToClearHDD = PELVOVANRecoveryMedia.HDDState.HDD_ENOUGH_SPACE;
+                hddState = PELVOVANRecoveryMedia.HDDState.HDD_ENOUGH_SPACE;
                 iNeedToClear = 0;
             }
 
-            return bNeedToClearHDD;
+            return hddState;
         }
 
         /// <summary>
@@ -1137,7 +1137,7 @@ namespace MiteVel.CRM
         [System.Diagnostics.Conditional("DEBUG")]
         private void OutputDebugUSBDriveList(ArrayList listDrive)
         {
-            foreach (string x in listDrive)
+            foreach (string drive in listDrive)
             { }
         }
 

@@ -891,9 +891,9 @@ namespace MiteVel.CRM
             return supportedMedia;
         }
 
-        private void UpdateDriveItemMediaType(object obj, bool[] objArray, bool bCompareResult)
+        private void UpdateDriveItemMediaType(object arg, bool[] showResult, bool bCompareResult)
         {
-            MediaTypeChangeEventArgs args = obj as MediaTypeChangeEventArgs;
+            MediaTypeChangeEventArgs args = arg as MediaTypeChangeEventArgs;
             if (args != null)
             {
                 int index = args.Recorder;
@@ -906,17 +906,17 @@ namespace MiteVel.CRM
 
             if (_selectDiscViewModel.SelectDiscIndex != -1)
             {
-                // objArray must have an entry at SelectDiscIndex, or IndexOutOfRangeException is
+                // showResult must have an entry at SelectDiscIndex, or IndexOutOfRangeException is
                 // thrown. Here the check runs even when the recorder index was out of range.
-                _selectDiscViewModel.HdSpaceVisible = objArray[_selectDiscViewModel.SelectDiscIndex] ? Visibility.Visible : Visibility.Collapsed;
+                _selectDiscViewModel.HdSpaceVisible = showResult[_selectDiscViewModel.SelectDiscIndex] ? Visibility.Visible : Visibility.Collapsed;
             }
 
             EnableButtons(bCompareResult);
         }
 
-        private void UpdateDriveItemMediaState(object obj, bool[] showResult, bool bCompareResult)
+        private void UpdateDriveItemMediaState(object arg, bool[] showResult, bool bCompareResult)
         {
-            MediaStateChangeEventArgs args = obj as MediaStateChangeEventArgs;
+            MediaStateChangeEventArgs args = arg as MediaStateChangeEventArgs;
             if (args != null)
             {
                 int index = args.Recorder;
@@ -940,20 +940,20 @@ namespace MiteVel.CRM
 
         public bool CompareResult(bool? compareResult)
         {
-            bool bHdSpaceVisible;
+            bool bEnoughHDDSpace;
             // The agent's callback sends true when space is NOT enough, so its value is negated.
             // With null, the agent is asked about the selected drive at the current SelectDiscIndex.
             if (compareResult.HasValue)
             {
-                bHdSpaceVisible = !compareResult.Value;
+                bEnoughHDDSpace = !compareResult.Value;
             }
             else
             {
-                double freespace;
-                bHdSpaceVisible = VCAgentInstance.CRMAPIInstance.JundgeIsEnoughHDDSpace(_selectDiscViewModel.SelectDiscIndex, out freespace)
+                double needToClear;
+                bEnoughHDDSpace = VCAgentInstance.CRMAPIInstance.JundgeIsEnoughHDDSpace(_selectDiscViewModel.SelectDiscIndex, out needToClear)
                     == HDDState.SpaceEnough;
             }
-            return bHdSpaceVisible;
+            return bEnoughHDDSpace;
         }
 
         private void CreateFullCRDSet()
@@ -1026,7 +1026,7 @@ namespace MiteVel.CRM
             _selectDiscViewModel.DVDDLVisible = Visibility.Hidden;
             _selectDiscViewModel.BDVisible = Visibility.Hidden;
             _selectDiscViewModel.BDDLVisible = Visibility.Hidden;
-            double DiskSpaceAvailable = 0.0;
+            double needToClear = 0.0;
             foreach (MediaId item in _listMedia)
             {
                 if (item.DiscCount > 0)
@@ -1047,7 +1047,7 @@ namespace MiteVel.CRM
                             OnSetDVDImg(resourceKey);
                             // The warning is shown only for SpaceNotEnough; every other HDDState
                             // hides it. The out value is not used.
-                            _selectDiscViewModel.DVDWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out DiskSpaceAvailable))
+                            _selectDiscViewModel.DVDWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out needToClear))
                                                                     ? Visibility.Visible
                                                                     : Visibility.Collapsed;
                             break;
@@ -1057,7 +1057,7 @@ namespace MiteVel.CRM
                                     ? String.Format(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "DiscsNumRequired"), item.DiscCount.ToString(CultureInfo.InvariantCulture))
                                     : _vcCommonFunc.ReadResourceValue("PELVOVANResource", "SingleDiscRequired");
                             OnSetDVDDLImg(resourceKey);
-                            _selectDiscViewModel.DVDDLWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out DiskSpaceAvailable))
+                            _selectDiscViewModel.DVDDLWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out needToClear))
                                                                     ? Visibility.Visible
                                                                     : Visibility.Collapsed;
                             break;
@@ -1067,7 +1067,7 @@ namespace MiteVel.CRM
                                      ? String.Format(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "DiscsNumRequired"), item.DiscCount.ToString(CultureInfo.InvariantCulture))
                                      : _vcCommonFunc.ReadResourceValue("PELVOVANResource", "SingleDiscRequired");
                             OnSetBDImg(resourceKey);
-                            _selectDiscViewModel.BDWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out DiskSpaceAvailable))
+                            _selectDiscViewModel.BDWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out needToClear))
                                                                     ? Visibility.Visible
                                                                     : Visibility.Collapsed;
                             break;
@@ -1077,7 +1077,7 @@ namespace MiteVel.CRM
                                     ? String.Format(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "DiscsNumRequired"), item.DiscCount.ToString(CultureInfo.InvariantCulture))
                                     : _vcCommonFunc.ReadResourceValue("PELVOVANResource", "SingleDiscRequired");
                             OnSetBDDLImg(resourceKey);
-                            _selectDiscViewModel.BDDLWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out DiskSpaceAvailable))
+                            _selectDiscViewModel.BDDLWaringVisible = (HDDState.SpaceNotEnough == VCAgentInstance.CRMAPIInstance.JudgeIsEnoughHDDSpaceByMediaType(item.ID, out needToClear))
                                                                     ? Visibility.Visible
                                                                     : Visibility.Collapsed;
                             break;
@@ -1095,23 +1095,23 @@ namespace MiteVel.CRM
         {
             int selectIndex = _selectDiscViewModel.SelectDiscIndex;
             _selectDiscViewModel.CollectionDrive.Clear();
-            ArrayList accCar = new ArrayList();
+            ArrayList recorderList = new ArrayList();
             ArrayList drivers = VCAgentInstance.CRMAPIInstance.JudgeRecordersList();
 
             foreach (object driver in drivers)
             {
-                accCar.Add(driver);
+                recorderList.Add(driver);
             }
 
-            if (accCar.Count > 0)
+            if (recorderList.Count > 0)
             {
                 // Position i is passed back to the agent, so list order must match the agent's
                 // recorder indexes.
-                for (int i = 0; i < accCar.Count; i++)
+                for (int i = 0; i < recorderList.Count; i++)
                 {
                     DriveDataItem item = new DriveDataItem()
                     {
-                        DriveName = (string)accCar[i],
+                        DriveName = (string)recorderList[i],
                         MediaStateId = VCAgentInstance.CRMAPIInstance.GetMediaStateForDVD(i),
                         MediaType = VCAgentInstance.CRMAPIInstance.GetMediaTypeForDVD(i),
                     };
@@ -1137,10 +1137,10 @@ namespace MiteVel.CRM
                     }
                 }
             }
-            return accCar.Count > 0;
+            return recorderList.Count > 0;
         }
 
-        void SetUSBItemContent(ref USBDriveDataItem item, int usbIndex, string driveLetter, UInt64 recovery)
+        void SetUSBItemContent(ref USBDriveDataItem item, int usbIndex, string driveLetter, UInt64 recoverySize)
         {
             string volumeName = string.Empty;
             int result = VCAgentInstance.CRMAPIInstance.GetUFDVolumeNameForUFD(usbIndex, ref volumeName);
@@ -1175,7 +1175,7 @@ namespace MiteVel.CRM
             }
 
             bool isUsable = false;
-            result = VCAgentInstance.CRMAPIInstance.IsUFDUsableForUFD(capacity, recovery, ref isUsable);
+            result = VCAgentInstance.CRMAPIInstance.IsUFDUsableForUFD(capacity, recoverySize, ref isUsable);
             if (result != 0)
             {
                 ;// UDF failed to Get Usable;

@@ -34,7 +34,7 @@ namespace MiteVel.CRM
         private bool _disposed = false;
         private CreateRecoveryMediaBL _crmBL = CreateRecoveryMediaBL.GetInstance();
         private WaitWindow _waitWindow;
-        private bool _isFirstRender = false;
+        private bool _firstRenderDone = false;
         private bool _bCancelStrike = false;
         private IntPtr _hwnd;
         private MaxWindowStyleType.RECT _rect = new MaxWindowStyleType.RECT();
@@ -230,10 +230,10 @@ namespace MiteVel.CRM
         {
             // ContentRendered can be raised more than once on a NavigationWindow, so the flag
             // makes the setup below run only on the first render.
-            if (_isFirstRender)
+            if (_firstRenderDone)
                 return;
 
-            _isFirstRender = true;
+            _firstRenderDone = true;
             ShowWaitWindow();
 
             // Subscribe event is move here to fix vcrm 494.

@@ -168,11 +168,11 @@ namespace VCREAD
         public bool ShowHelp(int helpIndex)
         {
             bool retVal = false;
-            string chmFilePath = App._VCComm.LanguagePath;
+            string chmFolderPath = App._VCComm.LanguagePath;
 
-            if (Directory.Exists(chmFilePath))
+            if (Directory.Exists(chmFolderPath))
             {
-                String sFilename = Path.Combine(chmFilePath, "MiteVel.chm");
+                String sFilename = Path.Combine(chmFolderPath, "MiteVel.chm");
                 //Call Help chm file
 
                 if (File.Exists(sFilename))

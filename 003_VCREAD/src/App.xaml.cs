@@ -54,10 +54,10 @@ namespace VCREAD
 
         public App()
         {
-            Process[] tempProcess = Process.GetProcessesByName("VCREAD");
+            Process[] vcreadProcesses = Process.GetProcessesByName("VCREAD");
             // The count includes this process, so more than one means another instance is already
             // running.
-            if (tempProcess.Length > 1)
+            if (vcreadProcesses.Length > 1)
             {
                 Environment.Exit(0);
             }

@@ -85,8 +85,8 @@ namespace VCREAD
                 // The count includes the current process, so a value above 1 means another copy
                 // with the same executable name is already running. The check comes before
                 // InitializeComponent, so that second copy exits before any window is built.
-                int loopCount = System.Diagnostics.Process.GetProcessesByName(System.Diagnostics.Process.GetCurrentProcess().ProcessName).Length;
-                if (loopCount > 1)
+                int processCount = System.Diagnostics.Process.GetProcessesByName(System.Diagnostics.Process.GetCurrentProcess().ProcessName).Length;
+                if (processCount > 1)
                 {
                     exit_application();
                 }
@@ -764,8 +764,8 @@ namespace VCREAD
         /// Sort the list
         /// </summary>
         /// <param name="headerClicked"></param>
-        /// <param name="header"></param>
-        private void SortListByColumnHeader(GridViewColumnHeader headerClicked, string header)
+        /// <param name="sortBy"></param>
+        private void SortListByColumnHeader(GridViewColumnHeader headerClicked, string sortBy)
         {
             // Column Header not padding
             if ((headerClicked == null) || (headerClicked.Role == GridViewColumnHeaderRole.Padding))
@@ -791,7 +791,7 @@ namespace VCREAD
                 }
             }
 
-            Sort(header, lvAppDriver, direction);
+            Sort(sortBy, lvAppDriver, direction);
 
             if (lastAppHeaderClicked != null)
             {
@@ -910,12 +910,12 @@ namespace VCREAD
         private void SetWindowsPos()
         {
             Int32 hwnd = new WindowInteropHelper(this).Handle.ToInt32();
-            IntPtr HWND_TOPMOST = new IntPtr(0);
+            IntPtr HWND_TOP = new IntPtr(0);
             uint SWP_NOMOVE = 0x0001;
             uint SWP_NOSIZE = 0x0002;
 
             // Bring window on top of others.
-            AccFunctions.SetWindowPos(new WindowInteropHelper(this).Handle, HWND_TOPMOST, 0, 0, 0, 0, (SWP_NOMOVE | SWP_NOSIZE));
+            AccFunctions.SetWindowPos(new WindowInteropHelper(this).Handle, HWND_TOP, 0, 0, 0, 0, (SWP_NOMOVE | SWP_NOSIZE));
 
         }
 
@@ -954,12 +954,12 @@ namespace VCREAD
                     Marshal.StructureToPtr(minMaxInfo, lParam, true);
 
                     // Clear the maximized style
-                    System.Int32 s32 = MaxWindowStyleType.GetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE);
-                    if (s32 != 0)
+                    System.Int32 style = MaxWindowStyleType.GetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE);
+                    if (style != 0)
                     {
                         // Only the single bit 0x01000000 is cleared and every other style bit is
                         // kept. The write is skipped when GetWindowLong returns 0.
-                        MaxWindowStyleType.SetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE, s32 & ~0x01000000);
+                        MaxWindowStyleType.SetWindowLong(_hwnd, MaxWindowStyleType.GWL_STYLE, style & ~0x01000000);
                     }
 
                     // Marking the message handled and returning zero keeps WPF from applying its

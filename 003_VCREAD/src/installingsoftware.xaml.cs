@@ -356,14 +356,14 @@ namespace VCREAD
         #region event handlers
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            AppsDriversRecovery obj = sender as AppsDriversRecovery;
+            AppsDriversRecovery recovery = sender as AppsDriversRecovery;
             // Only the Progress property, matched case-insensitively, updates the text; all other
             // property names are ignored.
-            if (obj != null && String.Compare(e.PropertyName, PROGRESS, true) == 0)
+            if (recovery != null && String.Compare(e.PropertyName, PROGRESS, true) == 0)
             {
                 // Rounds halves away from zero, so 2.5 shows as "3%" and 49.5 as "50%", not the
                 // banker's 2 and 50.
-                int percentage = (int)Math.Round(obj.Progress, MidpointRounding.AwayFromZero);
+                int percentage = (int)Math.Round(recovery.Progress, MidpointRounding.AwayFromZero);
 
                 this.PercentText = String.Format("{0}%", percentage);
             }
