@@ -11,7 +11,7 @@ namespace CheckMediaRequirement
         public bool ACPowerOn;
 
         /// <summary>
-        /// Not read in the code shown.
+        /// Never read.
         /// </summary>
         public int SelectedMedia;
     }

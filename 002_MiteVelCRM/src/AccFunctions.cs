@@ -93,8 +93,8 @@ namespace MiteVel.CRM
         /// </summary>
         public bool renderWithSoftware(object thisObj,object judgementValue)
         {            
-            // The return value reports whether software rendering was applied; every failure falls
-            // back to false.
+            // The return value is true when software rendering was asked for or a listed graphics
+            // device was found, even if applying it then fails; a failure before that gives false.
             bool ret = false;
 
             //this function need to be control by server, if server give message to disable it,

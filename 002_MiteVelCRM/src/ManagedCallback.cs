@@ -36,8 +36,9 @@ namespace MiteVel.CRM
 
 	/// <summary>
 	/// Forwards engine events to the two screens held in the static fields. Calls ending in
-	/// ForBurn, and the UFD finished, write status and progress calls, go to
-	/// _curentBurningRecoveryDisc. The rest go to _curentCreateRecoveryMedia.
+	/// ForBurn, the disc and UFD finished calls, and the write status and progress calls, go to
+	/// _curentBurningRecoveryDisc. OnShutdownBlockCallBack does nothing; the rest go to
+	/// _curentCreateRecoveryMedia.
 	/// </summary>
 	public class CRMCallBack
     {

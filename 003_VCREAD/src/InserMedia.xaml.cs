@@ -120,7 +120,6 @@ namespace VCREAD
                 {
                     MaxWindowStyleType.MINMAXINFO mmi = (MaxWindowStyleType.MINMAXINFO)Marshal.PtrToStructure(lParam, typeof(MaxWindowStyleType.MINMAXINFO));
 
-                    // Adjust the maximized size and position to fit the work area of the correct monitor
                     mmi.ptMaxSize.x = this._rect.right - this._rect.left;
                     mmi.ptMaxSize.y = this._rect.bottom - this._rect.top;
                     mmi.ptMaxPosition.x = this._rect.left;

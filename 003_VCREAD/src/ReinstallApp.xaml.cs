@@ -888,12 +888,12 @@ namespace VCREAD
                 AccFunctions acc = new AccFunctions();
                 Application.Current.Properties["renderSWOption"] = acc.renderWithSoftware(this, Application.Current.Properties["renderSWOption"]);
 
-                // Get system menu
+                // Hook the window procedure
                 _hwnd = new WindowInteropHelper(this).Handle;
                 HwndSource source = HwndSource.FromHwnd(_hwnd);
                 source.AddHook(WndProc);
 
-                // Hide the minimize button
+                // Keep the window rectangle that WndProc gives as the maximized bounds
                 MaxWindowStyleType.GetWindowRect(_hwnd, ref _rect);
 
             }
