@@ -119,7 +119,7 @@ namespace MiteVel.CRM
                 // Shown instead of navigating, so the user stays on this page and can still pick
                 // USB.
                 _crmBL.ShowDialog(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoRecordersPresentMsg"), _vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoOpticalDriveFound"),
-                        (int)Microsoft.WindowsAPICodePack.Dialogs.TaskDialogCommonButtons.OK,
+                        (int)Microsoft.WindowsAPICodePack.Dialogs.TaskDialogStandardButtons.Ok,
                         Microsoft.WindowsAPICodePack.Dialogs.TaskDialogStandardIcon.Warning);
             }
         }

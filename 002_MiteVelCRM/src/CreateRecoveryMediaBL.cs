@@ -1013,7 +1013,7 @@ namespace MiteVel.CRM
                 {
                     OnPopupTaskDialog(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoRecordersPresentMsg"),
                         _vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoOpticalDriveFound"),
-                        (int)TaskDialogCommonButtons.OK, TaskDialogStandardIcon.Warning);
+                        (int)TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Warning);
                 }
                 bResult = false;
             }
@@ -1498,7 +1498,7 @@ namespace MiteVel.CRM
                 if (null != OnPopupTaskDialog)
                 {
                     OnPopupTaskDialog(_vcCommonFunc.ReadResourceValue("PELVOVANResource", msgId), header,
-                            (int)TaskDialogCommonButtons.OK, TaskDialogStandardIcon.Error);
+                            (int)TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Error);
                 }
             }));
         }
@@ -1546,7 +1546,7 @@ namespace MiteVel.CRM
                                 result = OnPopupTaskDialog(
                                                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "UnlockWriteProtectionMessage"),
                                                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "UnlockWriteProtection"),
-                                                (int)(TaskDialogCommonButtons.OK | TaskDialogCommonButtons.Cancel),
+                                                (int)(TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel),
                                                 TaskDialogStandardIcon.Warning);
                             }
 
@@ -1593,7 +1593,7 @@ namespace MiteVel.CRM
                                 result = OnPopupTaskDialog(
                                                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "UnlockWriteProtectionMessage"),
                                                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "UnlockWriteProtection"),
-                                                (int)(TaskDialogCommonButtons.OK | TaskDialogCommonButtons.Cancel),
+                                                (int)(TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel),
                                                 TaskDialogStandardIcon.Warning);
                             }
                             if (result == TaskDialogResult.Ok)
@@ -1631,7 +1631,7 @@ namespace MiteVel.CRM
                         result = OnPopupTaskDialog(
                                         _vcCommonFunc.ReadResourceValue("PELVOVANResource", "InsertUnlockedUSBFlashDriveMessage"),
                                         _vcCommonFunc.ReadResourceValue("PELVOVANResource", "InsertUnlockedUSBFlashDrive"),
-                                        (int)(TaskDialogCommonButtons.OK | TaskDialogCommonButtons.Cancel),
+                                        (int)(TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel),
                                         TaskDialogStandardIcon.Warning);
                     }
 
@@ -1864,7 +1864,7 @@ namespace MiteVel.CRM
                 if (null != OnPopupTaskDialog)
                 {
                     OnPopupTaskDialog(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "FeatureNotSupportedInAuditMessage"), string.Empty,
-                        (int)TaskDialogCommonButtons.OK, TaskDialogStandardIcon.None);
+                        (int)TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.None);
                 }
             }
             return isInAudit;
@@ -1947,7 +1947,7 @@ namespace MiteVel.CRM
                     OnPopupTaskDialog(
                          string.Empty,
                          _vcCommonFunc.ReadResourceValue("PELVOVANResource", "ACPowerDisconnected"),
-                        (int)TaskDialogCommonButtons.OK,
+                        (int)TaskDialogStandardButtons.Ok,
                         TaskDialogStandardIcon.Warning);
                 }
             }
@@ -2025,7 +2025,7 @@ namespace MiteVel.CRM
                         {
                             OnPopupTaskDialog(_vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoRecordersPresentMsg"),
                                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "NoOpticalDriveFound"),
-                                (int)TaskDialogCommonButtons.OK, TaskDialogStandardIcon.Warning);
+                                (int)TaskDialogStandardButtons.Ok, TaskDialogStandardIcon.Warning);
                         }
                     }
                 }
@@ -2053,7 +2053,7 @@ namespace MiteVel.CRM
                 TaskDialogResult result = OnPopupTaskDialog(
                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "ClickOKToCreateRecoveryMedia"),
                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "RecoveryMediaAlreadyCreated"),
-                (int)(TaskDialogCommonButtons.OK | TaskDialogCommonButtons.Cancel),
+                (int)(TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel),
                 TaskDialogStandardIcon.Warning);
                 if (result == TaskDialogResult.Ok)
                 {
@@ -2110,7 +2110,7 @@ namespace MiteVel.CRM
                 TaskDialogResult result = OnPopupTaskDialog(
                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "ClickOKToCreateRecoveryMedia"),
                 _vcCommonFunc.ReadResourceValue("PELVOVANResource", "RecoveryMediaAlreadyCreated"),
-                (int)(TaskDialogCommonButtons.OK | TaskDialogCommonButtons.Cancel),
+                (int)(TaskDialogStandardButtons.Ok | TaskDialogStandardButtons.Cancel),
                 TaskDialogStandardIcon.Warning);
                 if (result == TaskDialogResult.Cancel)
                 {

@@ -17,14 +17,6 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Close = 0x20
     }
 
-    /// <summary>Win32 task-dialog common button flags.</summary>
-    [Flags]
-    public enum TaskDialogCommonButtons
-    {
-        OK = 0x1,
-        Cancel = 0x8
-    }
-
     public enum TaskDialogStandardIcon
     {
         None,
