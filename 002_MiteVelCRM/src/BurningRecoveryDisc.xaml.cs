@@ -1119,9 +1119,9 @@ namespace MiteVel.CRM
                                                [MarshalAs(UnmanagedType.LPWStr)] string pwszReason);
 
 
-        private void UpdateDriveItemMediaType(object obj)
+        private void UpdateDriveItemMediaType(object arg)
         {
-            PELVOVANRecoveryMedia.MediaTypeChangeEventArgs args = obj as PELVOVANRecoveryMedia.MediaTypeChangeEventArgs;
+            PELVOVANRecoveryMedia.MediaTypeChangeEventArgs args = arg as PELVOVANRecoveryMedia.MediaTypeChangeEventArgs;
 
             // Events for other recorders are ignored.
             if (args.Recorder == _driveIndex)
@@ -1142,9 +1142,9 @@ namespace MiteVel.CRM
             return (_currentMediaState == PELVOVANRecoveryMedia.MediaState.READY) || (_currentMediaState == PELVOVANRecoveryMedia.MediaState.BLANK);
         }
 
-        private void UpdateDriveItemMediaState(object obj)
+        private void UpdateDriveItemMediaState(object arg)
         {
-            PELVOVANRecoveryMedia.MediaStateChangeEventArgs args = obj as PELVOVANRecoveryMedia.MediaStateChangeEventArgs;
+            PELVOVANRecoveryMedia.MediaStateChangeEventArgs args = arg as PELVOVANRecoveryMedia.MediaStateChangeEventArgs;
 
             if (args.Recorder == _driveIndex)
             {
